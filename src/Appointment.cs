@@ -149,7 +149,7 @@ namespace MelroLor
             {
                 // This code is called when conference was already remotely deleted
                 ClearAppoinment();
-                return new Result<bool>(true);
+                return new Result<bool>(true, null);
             }
             GetConferenceID();
             if (!string.IsNullOrEmpty(conferenceID))
@@ -491,7 +491,7 @@ namespace MelroLor
             int offset = (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMinutes;
 
             result.Schedule.type = 1;
-            result.Schedule.start_time = appointment.Get().Start;
+            result.Schedule.start_time = new DateTimeOffset(appointment.Get().Start).ToUnixTimeSeconds();
             result.Schedule.special_time_offset = offset;
             // Duration is in seconds, and the server's extra time is added on top. Example: a
             // 10:00–11:00 meeting with additional_conf_time 5 gives 3600 + 300 = 3900.
@@ -509,7 +509,7 @@ namespace MelroLor
                         || recurrenceType == Outlook.OlRecurrenceType.olRecursDaily && recurrencePatern.Get().NoEndDate && recurrencePatern.Get().Interval == 1)
                     {
                         result.Schedule.type = 0;
-                        result.Schedule.start_time = appointment.Get().Start;
+                        result.Schedule.start_time = new DateTimeOffset(appointment.Get().Start).ToUnixTimeSeconds();
                         result.Schedule.duration = (int)(appointment.Get().End - appointment.Get().Start).TotalSeconds + additionalConferenceTime;
                         result.Schedule.time = appointment.Get().Start.ToString("HH:mm");
                         result.Schedule.time_offset = offset;

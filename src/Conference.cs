@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 
-namespace MelroLor
+namespace MelroLor.Models
 {
     public class Conference
     {
@@ -69,6 +69,7 @@ namespace MelroLor
         public bool expiration_time_updating_allowed { get; set; } = false;
         public int expiration_time_alert { get; set; }
         public bool disable_audio_remarks { get; set; } = false;
+        public ConferenceAIServerSettings sai { get; set; }
 
         /// <summary>
         /// Checks conference type

@@ -697,11 +697,11 @@ namespace MelroLor
                     from_calculate = availableFeatures.ToArray(),
                     symmetric = conferencesRestrictionsResponse.obj.symmetric,
                     asymmetric = conferencesRestrictionsResponse.obj.asymmetric,
-                    role_based = conferencesRestrictionsResponse.obj.role_based != null ?
+                    rolebased = conferencesRestrictionsResponse.obj.role_based != null ?
                     new {
                         max_podiums = max_podiums,
                         max_participants = max_participants,
-                        participants = participantsNodeCount.ToArray()
+                        schema = participantsNodeCount.ToArray()
                     } : null
                 };
 

@@ -36,6 +36,10 @@ namespace MelroLor
         /// The time offset of the event in minutes
         /// </summary>
         public int? time_offset { get; set; } = 0;
+        /// <summary>
+        /// The local time offset in minutes at the moment the schedule was read
+        /// </summary>
+        public int? special_time_offset { get; set; } = null;
 
         public bool Equals(Schedule other)
         {

@@ -63,11 +63,11 @@ namespace MelroLor.WPFControls
 
             // The view model replaces whatever DataContext InitializeComponent set, so the scroll
             // handler has to be attached to this new instance afterwards.
-            this.DataContext = new ConferenceSettingsViewModel(Globals.ThisAddIn.GetServerSettings (), Globals.ThisAddIn.GetServerVersion(), license, config, serverInfo, ref conference, appointmentData, isUpdate, onSuccess: () =>
+            this.DataContext = new ConferenceSettingsViewModel(Globals.ThisAddIn.GetServerSettings (), Globals.ThisAddIn.GetServerVersion(), license, config, serverInfo, ref conference, appointmentData, isUpdate, onFinish: () =>
             {
                 onSuccess?.Invoke();
             },
-            onClose: () =>
+            onCancel: () =>
             {
                 CloseForm(this, null);
             });
@@ -125,6 +125,7 @@ namespace MelroLor.WPFControls
         private readonly string defaultServer;
         private readonly Auth auth;
         private readonly DalnoTixWebClient apiClient;
+        private Action resetHandler;
 
         public ConnectionForm(ref Auth authObject, ref DalnoTixWebClient client)
         {
@@ -135,6 +136,15 @@ namespace MelroLor.WPFControls
             InitializeComponent();
             InitializeUI();
         }
+
+        /// <summary>
+        /// The handler runs when the user submits a server other than the current one.
+        /// </summary>
+        public void SetResetHandler(Action handler)
+        {
+            this.resetHandler = handler;
+        }
+
         private void InitializeUI()
         {
             if (this.defaultServer.Length > 0)
@@ -205,7 +215,12 @@ namespace MelroLor.WPFControls
                 this.connectionFormNextButton.IsEnabled = false;
                 // Surrounding whitespace is trimmed before the address is stored and used for the
                 // request.
-                this.auth.server = this.cbCF_ServerList.Text.Trim();
+                string server = this.cbCF_ServerList.Text.Trim();
+                if (server != this.auth.server)
+                {
+                    this.resetHandler?.Invoke();
+                }
+                this.auth.server = server;
 
                 this.apiClient.SetServer(this.auth.server);
                 var response = await this.apiClient.GetServerInfo();

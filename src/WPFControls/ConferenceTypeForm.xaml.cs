@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using MelroLor.Models;
 
 namespace MelroLor.WPFControls
 {

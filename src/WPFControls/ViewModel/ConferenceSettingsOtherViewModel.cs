@@ -218,9 +218,9 @@ namespace MelroLor.WPFControls.ViewModel
 
         private void LoadDefaultValues(Settings settings)
         {
-            // Webcast mode always starts with participants muted, whatever the server default
-            // says. An update keeps the saved value, because this method is skipped then.
-            IsMuteParticipantsOnEntryEnabled = _conference.Mode == ConferenceMode.webcast
+            // Smart meeting mode always starts with participants muted, whatever the server
+            // default says. An update keeps the saved value, because this method is skipped then.
+            IsMuteParticipantsOnEntryEnabled = _conference.Mode == ConferenceModel.ConferenceMode.SmartMeeting
                                                || settings.defaults.conference.on_join_mute_mic == 1;
 
             IsStopParticipantsVideoOnEntryEnabled = settings.defaults.conference.on_join_mute_camera == 1;

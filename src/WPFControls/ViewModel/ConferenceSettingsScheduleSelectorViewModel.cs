@@ -166,8 +166,8 @@ namespace MelroLor.WPFControls.ViewModel
         /// </summary>
         public int EndReminderSelectorSelectedIndex
         {
-            // The combobox leaves out notification_disabled, so the index is the enum position
-            // minus one. This assumes notification_disabled is declared first.
+            // The combobox leaves out None, so the index is the enum position minus one. This
+            // assumes None is declared first.
             get => Array.IndexOf(Enum.GetValues(typeof(ConferenceModel.NotificationTimeOut)), _conference.NotifyTimeMinutes) - 1;
             set
             {
@@ -405,7 +405,7 @@ namespace MelroLor.WPFControls.ViewModel
             EndReminderSelectorItems = new ObservableCollection<string>();
             foreach (ConferenceModel.NotificationTimeOut val in Enum.GetValues(typeof(ConferenceModel.NotificationTimeOut)))
             {
-                if (val != ConferenceModel.NotificationTimeOut.notification_disabled)
+                if (val != ConferenceModel.NotificationTimeOut.None)
                 {
                     EndReminderSelectorItems.Add(ConferenceModel.TimeOutToString(val));
                 }

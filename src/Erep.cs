@@ -1,0 +1,15 @@
+namespace MelroLor
+{
+    /// <summary>
+    /// Error reasons the server sends in errors[].reason.
+    /// </summary>
+    public static class Erep
+    {
+        public static class Reasons
+        {
+            public const string accessTokenInvalid = "accessTokenInvalid";
+            public const string conferenceFieldUnavailableForChange = "conferenceFieldUnavailableForChange";
+            public const string fieldHasInvalidValue = "fieldHasInvalidValue";
+        }
+    }
+}

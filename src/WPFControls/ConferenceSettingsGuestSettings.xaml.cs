@@ -207,6 +207,8 @@ namespace MelroLor.WPFControls
                 this.Validate();
                 if (Validation.GetHasError(this.cbCF_ServerList))
                 {
+                    this.GlobalErrorPanel.Visibility = Visibility.Visible;
+                    this.GlobalErrorText.Text = Validation.GetErrors(this.cbCF_ServerList)[0].ErrorContent as string;
                     return;
                 }
 

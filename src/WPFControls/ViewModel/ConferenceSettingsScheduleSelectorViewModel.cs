@@ -171,9 +171,7 @@ namespace MelroLor.WPFControls.ViewModel
             get => Array.IndexOf(Enum.GetValues(typeof(ConferenceModel.NotificationTimeOut)), _conference.NotifyTimeMinutes) - 1;
             set
             {
-                // The setter does not apply that offset: it treats the value as a position in the
-                // full enum list, unlike the getter.
-                _conference.NotifyTimeMinutes = (ConferenceModel.NotificationTimeOut)Enum.GetValues(typeof(ConferenceModel.NotificationTimeOut)).GetValue(value);
+                _conference.NotifyTimeMinutes = (ConferenceModel.NotificationTimeOut)Enum.GetValues(typeof(ConferenceModel.NotificationTimeOut)).GetValue(value + 1);
                 OnPropertyChanged(nameof(EndReminderSelectorSelectedIndex));
             }
         }
@@ -431,12 +429,12 @@ namespace MelroLor.WPFControls.ViewModel
             {
                 if ((int)enums.GetValue(i) == settings.defaults.conference.expiration_time_alert)
                 {
-                    EndReminderSelectorSelectedIndex = i;
+                    EndReminderSelectorSelectedIndex = i - 1;
                     return;
                 }
             }
             // Used when no enum value matches the default.
-            EndReminderSelectorSelectedIndex = 1;
+            EndReminderSelectorSelectedIndex = 0;
         }
         #endregion
 

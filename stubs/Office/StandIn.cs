@@ -49,11 +49,30 @@ namespace Microsoft.Office.Interop.Outlook.StandIn
         internal void RaiseNewInspector(OutlookInspector inspector) => inspectors.Raise(inspector);
     }
 
+    /// <summary>
+    /// Outlook raises events through COM: an exception in an add-in's handler goes back to Outlook
+    /// as a failed call, which it ignores, and never to the code that made Outlook raise the event.
+    /// </summary>
+    internal static class Sink
+    {
+        internal static void Call(Action handler)
+        {
+            try
+            {
+                handler();
+            }
+            catch (Exception e)
+            {
+                System.Diagnostics.Trace.TraceError("An add-in's event handler failed: " + e.Message);
+            }
+        }
+    }
+
     public class OutlookInspectors : Inspectors
     {
         public event InspectorsEvents_NewInspectorEventHandler NewInspector;
 
-        internal void Raise(Inspector inspector) => NewInspector?.Invoke(inspector);
+        internal void Raise(Inspector inspector) => Sink.Call(() => NewInspector?.Invoke(inspector));
     }
 
     /// <summary>An item's window. Open after the item's Display(), until Close() or the item's deletion.</summary>
@@ -165,12 +184,13 @@ namespace Microsoft.Office.Interop.Outlook.StandIn
 
         public void Save()
         {
-            bool cancel = false;
-            Write?.Invoke(ref cancel);
-            if (cancel)
-                return;
+            // A new item gets its id as it is first saved, so Write already sees it.
             if (GlobalAppointmentID == "")
                 GlobalAppointmentID = Guid.NewGuid().ToString("N").ToUpperInvariant();
+            bool cancel = false;
+            Sink.Call(() => Write?.Invoke(ref cancel));
+            if (cancel)
+                return;
             SaveCount++;
         }
 
@@ -185,7 +205,7 @@ namespace Microsoft.Office.Interop.Outlook.StandIn
             window.Show();
             application.RaiseNewInspector(window);
             bool cancel = false;
-            Open?.Invoke(ref cancel);
+            Sink.Call(() => Open?.Invoke(ref cancel));
             if (cancel)
                 window.Close();
         }
@@ -193,7 +213,7 @@ namespace Microsoft.Office.Interop.Outlook.StandIn
         public void Delete()
         {
             bool cancel = false;
-            BeforeDelete?.Invoke(this, ref cancel);
+            Sink.Call(() => BeforeDelete?.Invoke(this, ref cancel));
             if (cancel)
                 return;
             Deleted = true;

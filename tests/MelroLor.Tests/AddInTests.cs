@@ -21,25 +21,6 @@ namespace MelroLor.Tests
             UserSettingsProvider.Clear();
         }
 
-        /// <summary>
-        /// Signs alice in, in an earlier run of Outlook, and saves the session as the login page does
-        /// when she stays logged in.
-        /// </summary>
-        private async Task SaveSignedInSession()
-        {
-            new Host();
-            var auth = (await client.SignIn(new AuthInfo { username = "alice", password = "alice-pass" })).obj;
-            client.SetAccessToken(auth.access_token);
-            var settings = UserSettingsProvider.GetSettings();
-            settings.Server = "localhost";
-            settings.UserName = "alice";
-            settings.AccessToken = auth.access_token;
-            settings.RefreshToken = auth.refresh_token;
-            settings.SetTokenExpirationDate(auth.expires_in);
-            settings.StayLogged = true;
-            settings.Save();
-        }
-
         [Fact]
         public void StartUpShowsBothRibbonsSignedOut()
         {
@@ -62,7 +43,7 @@ namespace MelroLor.Tests
         [Fact]
         public async Task StartUpRestoresTheSavedSession()
         {
-            await SaveSignedInSession();
+            await Host.SaveSignedInSession(client);
             var host = new Host();
             Assert.Equal("DalnoTix @alice", host.Ribbon.GetLabel(new RibbonControl("CalendarGroup")));
             Assert.True(host.Ribbon.GetSignOutVisibility(new RibbonControl("SignOutCalendar")));
@@ -71,7 +52,7 @@ namespace MelroLor.Tests
         [Fact]
         public async Task OpeningATiedMeetingFetchesItsConferenceAndDeletingItDeletesTheConference()
         {
-            await SaveSignedInSession();
+            await Host.SaveSignedInSession(client);
             var conference = (await client.CreateConference(new Conference { topic = "Review", schedule = new Schedule { type = -1 } })).obj;
 
             var host = new Host();
@@ -97,6 +78,27 @@ namespace MelroLor.Tests
             item.Delete();
             Assert.True(item.Deleted);
             Assert.True((await client.GetConference(conference.id)).error.ContainsErrorReason("conferenceNotFound"));
+        }
+
+        [Fact]
+        public void EditingButtonsFollowTheMeetingsTieOrganizerAndRecurrence()
+        {
+            var host = new Host();
+            var item = (OutlookAppointmentItem)host.Outlook.CreateItem(OlItemType.olAppointmentItem);
+            bool Visible(string id) => host.Ribbon.GetEditingButtonVisibility(new RibbonControl(id, item.GetInspector));
+            Assert.True(Visible("CreateConfFromAppointment"));
+            Assert.False(Visible("ConferenceSettings"));
+
+            item.UserProperties.Add("DalnoTixID", OlUserPropertyType.olText).Value = "1234567890";
+            Assert.False(Visible("CreateConfFromAppointment"));
+            Assert.True(Visible("CancelConference"));
+
+            item.RecurrenceState = OlRecurrenceState.olApptOccurrence;
+            Assert.True(Visible("ConferenceSettings"));
+            Assert.False(Visible("CancelConference"));
+
+            item.Organizer = new OutlookAddressEntry("bob@localhost");
+            Assert.False(Visible("ConferenceSettings"));
         }
     }
 }

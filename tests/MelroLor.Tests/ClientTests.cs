@@ -59,6 +59,10 @@ namespace MelroLor.Tests
             Assert.NotNull((await client.GetPublicServerSettings()).obj.defaults);
             Assert.Contains("{url}", (await client.GetConferenceInvitationTemplate()).obj.body);
             Assert.Equal("alice@localhost", (await client.GetSelfInfo()).obj.uid);
+
+            var info = host.AddIn.GetServerInfo();
+            await info.FillConferenceRecordingSettings(client, default);
+            Assert.Equal(3, info.conference.recording);
         }
 
         [Fact]

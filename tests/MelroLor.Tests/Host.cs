@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Microsoft.Office.Interop.Outlook.StandIn;
 
 namespace MelroLor.Tests
@@ -18,6 +19,26 @@ namespace MelroLor.Tests
             AddIn = new ThisAddIn(Outlook);
             Ribbon = (DalnoTixRibbon)AddIn.RequestRibbonExtensibility();
             AddIn.RaiseStartup();
+        }
+
+        /// <summary>
+        /// Signs alice in, in an earlier run of Outlook, and saves the session as the login page does
+        /// when she stays logged in; the client keeps her token.
+        /// </summary>
+        public static async Task SaveSignedInSession(DalnoTixWebClient client)
+        {
+            UserSettingsProvider.Clear();
+            new Host();
+            var auth = (await client.SignIn(new AuthInfo { username = "alice", password = "alice-pass" })).obj;
+            client.SetAccessToken(auth.access_token);
+            var settings = UserSettingsProvider.GetSettings();
+            settings.Server = "localhost";
+            settings.UserName = "alice";
+            settings.AccessToken = auth.access_token;
+            settings.RefreshToken = auth.refresh_token;
+            settings.SetTokenExpirationDate(auth.expires_in);
+            settings.StayLogged = true;
+            settings.Save();
         }
     }
 }

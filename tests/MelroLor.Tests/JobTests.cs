@@ -24,18 +24,7 @@ namespace MelroLor.Tests
 
         private async Task SignIn()
         {
-            UserSettingsProvider.Clear();
-            new Host();
-            var auth = (await client.SignIn(new AuthInfo { username = "alice", password = "alice-pass" })).obj;
-            client.SetAccessToken(auth.access_token);
-            var settings = UserSettingsProvider.GetSettings();
-            settings.Server = "localhost";
-            settings.UserName = "alice";
-            settings.AccessToken = auth.access_token;
-            settings.RefreshToken = auth.refresh_token;
-            settings.SetTokenExpirationDate(auth.expires_in);
-            settings.StayLogged = true;
-            settings.Save();
+            await Host.SaveSignedInSession(client);
             host = new Host();
         }
 

@@ -141,7 +141,6 @@ app.MapPut("/api/v{version}/conferences/{id}", async (HttpRequest q, string id) 
         lock (conferences)
         {
             if (!conferences.TryGetValue(id, out var c)) return NotFound(id);
-            if ((string)c["owner"] != (string)u["uid"]) return Error(403, "conferenceUnavailableForChange", "Only the owner can change the conference");
             if (PastStart(body, c) is { } e) return e;
             foreach (var (key, value) in body.ToList())
                 if (key is not ("id" or "owner" or "url"))
@@ -155,7 +154,6 @@ app.MapDelete("/api/v{version}/conferences/{id}", (HttpRequest q, string id) => 
     lock (conferences)
     {
         if (!conferences.TryGetValue(id, out var c)) return NotFound(id);
-        if ((string)c["owner"] != (string)u["uid"]) return Error(403, "conferenceUnavailableForChange", "Only the owner can delete the conference");
         conferences.Remove(id);
         return Results.Json(new { id, deleted = true });
     }

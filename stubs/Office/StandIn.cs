@@ -383,13 +383,10 @@ namespace Microsoft.Office.Interop.Outlook.StandIn
         public object Context { get; }
     }
 
-    /// <summary>A loaded ribbon; records what the add-in invalidates.</summary>
+    /// <summary>A loaded ribbon. Nothing is drawn here, so an invalidated control has nothing to repaint.</summary>
     public class RibbonUI : IRibbonUI
     {
-        public int InvalidateCount { get; private set; }
-        public List<string> InvalidatedControls { get; } = new List<string>();
-
-        public void Invalidate() => InvalidateCount++;
-        public void InvalidateControl(string ControlID) => InvalidatedControls.Add(ControlID);
+        public void Invalidate() { }
+        public void InvalidateControl(string ControlID) { }
     }
 }

@@ -272,9 +272,8 @@ namespace MelroLor
                     @"(Pin:[\s0-9]+)?";
                 return Regex.Replace(body, contains, "");
             }
-            // Returns an empty string whenever the body or the stored invitation is empty, not the
-            // original body.
-            return "";
+            // With nothing to remove, the body comes back as it was.
+            return body;
         }
 
         private static string RemoveLocationUrl(string source)

@@ -940,6 +940,7 @@ namespace MelroLor
             {
                 case "HomeGroup":
                 case "CalendarGroup":
+                case "AppointmentGroup":
                     // The group label becomes "DalnoTix @name" when signed in with a stored user
                     // name, and "DalnoTix" otherwise.
                     string title = "DalnoTix" + GetLoggedUserName();

@@ -57,7 +57,13 @@ namespace MelroLor
 
         private void ThisAddIn_Startup(object sender, EventArgs e)
         {
-            syncContext = SynchronizationContext.Current ?? new SynchronizationContext();
+            // Outlook starts add-ins with no context on its UI thread; the ribbon's awaits need one
+            // that returns to this thread.
+            if (SynchronizationContext.Current == null)
+            {
+                SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
+            }
+            syncContext = SynchronizationContext.Current;
 
             // The saved session: a server and, when the user stayed logged in, the tokens.
             client = new DalnoTixWebClient();

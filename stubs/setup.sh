@@ -1,14 +1,15 @@
 #!/usr/bin/env bash
-# Machine setup (run as root; safe to run again): installs Mono, makes the HTTPS certificate of the
+# Machine setup (run as root; safe to run again): installs Mono and Xvfb (the add-in's WinForms
+# UI context needs an X display: run it under xvfb-run), makes the HTTPS certificate of the
 # stand-in DalnoTix server (stubs/DalnoTixServer) for localhost and makes the system and Mono trust
 # it. It starts nothing.
 set -euo pipefail
 cd "$(dirname "$0")"
 
 export DEBIAN_FRONTEND=noninteractive
-if ! dpkg -s mono-complete ca-certificates openssl >/dev/null 2>&1; then
+if ! dpkg -s mono-complete ca-certificates openssl xvfb xauth >/dev/null 2>&1; then
     apt-get update
-    apt-get install -y mono-complete ca-certificates openssl
+    apt-get install -y mono-complete ca-certificates openssl xvfb xauth
 fi
 
 certs=DalnoTixServer/certs

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using MelroLor;
 using Microsoft.Office.Core;
@@ -32,7 +33,10 @@ namespace OutlookHost
             var addIn = new ThisAddIn(new OutlookApplication(Environment.UserName));
             IRibbonExtensibility ribbon = addIn.RequestRibbonExtensibility();
             beforeStartup();
+            // The add-in installs a UI context for Outlook's UI thread, whose message loop runs it;
+            // this program runs no loop, so its own calls (the blocking sign-in) go on without it.
             addIn.RaiseStartup();
+            SynchronizationContext.SetSynchronizationContext(null);
 
             foreach (string ribbonId in new[] { "Microsoft.Outlook.Explorer", "Microsoft.Outlook.Appointment" })
             {

@@ -224,7 +224,7 @@ IResult Authorized(HttpRequest q, Func<JsonObject, IResult> f)
             g = null;
         }
     var user = g == null ? null : FindUser(g.UserId);
-    return user == null ? Error(401, "accessTokenInvalid", "Access token is invalid", "access_token", "query") : f(user);
+    return user == null ? Error(403, "accessTokenInvalid", "Access token is invalid", "access_token", "query") : f(user);
 }
 
 JsonObject FindUser(string key) => key == null ? null : users.FirstOrDefault(u =>

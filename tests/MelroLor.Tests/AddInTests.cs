@@ -46,6 +46,7 @@ namespace MelroLor.Tests
             await Host.SaveSignedInSession(client);
             var host = new Host();
             Assert.Equal("DalnoTix @alice", host.Ribbon.GetLabel(new RibbonControl("CalendarGroup")));
+            Assert.Equal("DalnoTix @alice", host.Ribbon.GetLabel(new RibbonControl("AppointmentGroup")));
             Assert.True(host.Ribbon.GetSignOutVisibility(new RibbonControl("SignOutCalendar")));
         }
 

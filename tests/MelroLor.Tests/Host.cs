@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Office.Interop.Outlook.StandIn;
 
@@ -18,7 +19,11 @@ namespace MelroLor.Tests
         {
             AddIn = new ThisAddIn(Outlook);
             Ribbon = (DalnoTixRibbon)AddIn.RequestRibbonExtensibility();
+            // The add-in keeps the UI context it installs for Outlook's UI thread, whose message
+            // loop runs it; the test's own awaits go on in the test's context.
+            SynchronizationContext testContext = SynchronizationContext.Current;
             AddIn.RaiseStartup();
+            SynchronizationContext.SetSynchronizationContext(testContext);
         }
 
         /// <summary>

@@ -115,15 +115,18 @@ namespace MelroLor.Tests
         [Fact]
         public async Task CancelOfAConferenceGoneFromTheServerUntiesTheMeeting()
         {
-            var conference = await CreateForNewMeeting();
+            var conference = await CreateForNewMeeting("Agenda: budget");
             await client.DeleteConference(conference.id);
             var result = appointment.TryDeleteAssociatedConference();
             Assert.True(result.error.ContainsErrorReason("conferenceNotFound"));
             Assert.NotNull(item.UserProperties.Find("DalnoTixID"));
 
-            // The user confirms untying in the dialog that follows.
+            // The user confirms untying in the dialog that follows; with no stored invitation text
+            // to take out, the user's body stays.
+            item.UserProperties.Find("DalnoTixInvitationText").Delete();
             appointment.TryDeleteAssociatedConference(true);
             Assert.Null(item.UserProperties.Find("DalnoTixID"));
+            Assert.StartsWith("Agenda: budget", item.Body);
         }
 
         [Fact]
@@ -131,7 +134,8 @@ namespace MelroLor.Tests
         {
             await SignIn();
             Assert.True((await client.SignOut()).obj);
-            Assert.False((await client.TokenValidation()).obj);
+            // A revoked token is answered 403, the status the ribbon refreshes or signs in again on.
+            Assert.Equal(403, (await client.TokenValidation()).error.code);
             UserSettingsProvider.Clear();
             Assert.Equal("DalnoTix", new Host().Ribbon.GetLabel(new RibbonControl("HomeGroup")));
         }

@@ -406,11 +406,12 @@ namespace MelroLor.WPFControls.ViewModel
                     TranscriptLanguages.Add(lang);
                 }
 
-                if (string.IsNullOrEmpty(config.ui.sai_recognition_language))
+                // The server's default language is for a new conference; an update keeps its own.
+                if (!isUpdate && string.IsNullOrEmpty(config.ui.sai_recognition_language))
                 {
                     ConferenceTranscriptSelectedItem = TranscriptLanguages[0];
                 }
-                else
+                else if (!isUpdate)
                 {
                     ConferenceTranscriptSelectedItem = Globals.ThisAddIn.GetDefaultTranscriptionLanguageList()
                         .FromCodeToEnName(config.ui.sai_recognition_language);
@@ -637,10 +638,8 @@ namespace MelroLor.WPFControls.ViewModel
             else
             {
                 IsConferenceRecordingAvailable = true;
-                // When the server leaves the choice open, the settings default is applied again
-                // here, including on updates, so this overwrites the recording flag stored with
-                // the conference.
-                IsConferenceRecordingEnabled = settings.defaults.conference.recording == 1;
+                // When the server leaves the choice open, the flag stays as LoadDefaultValues set it
+                // for a new conference, or as the conference has it on an update.
                 ConferenceRecordingText = Resources.confSettingsRecordConferenceCheckBox;
             }
         }

@@ -392,7 +392,7 @@ namespace MelroLor.WPFControls.ViewModel
             if (config != null)
             {
                 LoadConferenceTranscriptSettings(config);
-                LoadConferenceRecordingSettings(serverInfo, settings);
+                LoadConferenceRecordingSettings(serverInfo);
 
                 // The "select automatically" entry is always first; an empty language code maps to
                 // it.
@@ -617,7 +617,7 @@ namespace MelroLor.WPFControls.ViewModel
         /// Initialize Conference Recording.
         /// </summary>
         private void LoadConferenceRecordingSettings(
-            ServerInfo serverInfo, Settings settings)
+            ServerInfo serverInfo)
         {
             // A server-side forbid or enforce overrides both the default set by LoadDefaultValues
             // and the admin lock, and disables the checkbox.

@@ -348,8 +348,10 @@ namespace MelroLor
                         if (!UpdateConference(conference))
                         {
                             // A failed server update cancels the save, so Outlook and the server
-                            // do not drift apart.
+                            // do not drift apart. The cached copy already holds the new values, so
+                            // it is dropped and the next save fetches the server's again.
                             cancel = true;
+                            conferences.Remove(conferenceID);
                         }
                     }
                 }

@@ -633,6 +633,11 @@ namespace MelroLor
                 CancellationTokenSource tokenVerificationSource = new CancellationTokenSource();
                 var userVerificationTask = IsUserTokenValidAsync(tokenVerificationSource.Token);
                 RunTaskWithProgressVisualizer(userVerificationTask, tokenVerificationSource, Resources.authCheckTitle);
+                // As in CreateConf, cancelling a progress form ends the edit before the next step.
+                if (tokenVerificationSource.IsCancellationRequested)
+                {
+                    return;
+                }
                 if (!userVerificationTask.Result)
                 {
                     await syncContext;
@@ -644,6 +649,10 @@ namespace MelroLor
 
                 var checkDepsTask = ConferenceDependenciesCheck(tokenVerificationSource.Token);
                 RunTaskWithProgressVisualizer(checkDepsTask, tokenVerificationSource, Resources.conferenceDependenciesCheckTitle);
+                if (tokenVerificationSource.IsCancellationRequested)
+                {
+                    return;
+                }
                 if (!checkDepsTask.Result)
                 {
                     System.Windows.Forms.MessageBox.Show(Resources.conferenceDependenciesCheckError, Resources.messageBoxTitleError);

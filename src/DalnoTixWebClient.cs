@@ -253,7 +253,8 @@ namespace MelroLor
             if (response.obj.StatusCode != System.Net.HttpStatusCode.OK)
             {
                 var errorRes = Deserialize<Error>(json, "error", null);
-                return new Result<bool>(false, errorRes.obj ?? errorRes.error);
+                return new Result<bool>(false, errorRes.obj ?? errorRes.error
+                    ?? new Error { code = (int)response.obj.StatusCode, message = response.obj.ReasonPhrase });
             }
 
             return new Result<bool>(true, null);
@@ -874,7 +875,9 @@ namespace MelroLor
                 ThisAddIn.logger?.Error($"Server responded with error: {jsonResponse.obj}");
 
                 var errorResponse = Deserialize<Error>(json, errorNode, null);
-                var error = errorResponse.error ?? errorResponse.obj;
+                // A body without the error node still gives an error: the status and its phrase.
+                var error = errorResponse.error ?? errorResponse.obj
+                    ?? new Error { code = (int)response.obj.StatusCode, message = response.obj.ReasonPhrase };
                 var errorMessge = serverMessages.FindMessage(error.message);
                 if (errorMessge != null)
                 {

@@ -36,7 +36,7 @@ namespace MelroLor
                 return null;
             }
             // Lookup is lower-cased, so "InvalidCredentials" matches "invalidcredentials".
-            if (messages.TryGetValue(message.ToLower(), out String foundMess))
+            if (messages.TryGetValue(message.ToLowerInvariant(), out String foundMess))
             {
                 return foundMess;
             }

@@ -63,6 +63,17 @@ namespace MelroLor.Tests
         }
 
         [Fact]
+        public async Task ErrorBodyWithoutTheErrorNodeGivesTheStatus()
+        {
+            var client = Client(HttpStatusCode.BadRequest, "{\"detail\":\"no error node\"}");
+            var result = await client.GetConference("1");
+            Assert.Null(result.obj);
+            Assert.Equal(400, result.error.code);
+            Assert.Equal(Properties.Errors.BadRequest, result.error.message);
+            Assert.Equal(400, (await client.DeleteConference("1")).error.code);
+        }
+
+        [Fact]
         public async Task BodyThatIsNotJsonGivesAParseError()
         {
             var result = await Client(HttpStatusCode.OK, "<html>maintenance</html>").GetSelfInfo();

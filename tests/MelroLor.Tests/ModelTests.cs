@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using MelroLor.Models;
 using MelroLor.WPFControls.Model.ConferenceSettings;
+using MelroLor.WPFControls.ViewModel;
 using Microsoft.Office.Interop.Outlook.StandIn;
 using Xunit;
 
@@ -31,6 +33,19 @@ namespace MelroLor.Tests
             Assert.False(new Error().ContainsErrorReason("fieldHasInvalidValue"));
             Assert.Equal("\nToo long\nIn the past", error.GetErrorMessage());
             Assert.Equal("", new Error { message = "Bad" }.GetErrorMessage());
+        }
+
+        private sealed class Form : ViewModelValidatable
+        {
+            public override void Validate() => AddError("Title", "Enter a title");
+        }
+
+        [Fact]
+        public void ErrorsOfTheWholeFormAreItsMessages()
+        {
+            var form = new Form();
+            form.Validate();
+            Assert.Equal(new object[] { "Enter a title" }, form.GetErrors(null).Cast<object>());
         }
 
         [Fact]

@@ -286,7 +286,7 @@ namespace MelroLor.WPFControls.ViewModel
         /// <summary>
         /// Is pin editing available property.
         /// </summary>
-        public bool IsPinEditingAvailable => IsPinEnabled;
+        public bool IsPinEditingAvailable => IsPinEnabled && IsPinAvailable;
 
         /// <summary>
         /// Is pin availability checkbox visibility state.
@@ -392,7 +392,7 @@ namespace MelroLor.WPFControls.ViewModel
             if (config != null)
             {
                 LoadConferenceTranscriptSettings(config);
-                LoadConferenceRecordingSettings(serverInfo);
+                LoadConferenceRecordingSettings(serverInfo, settings);
 
                 // The "select automatically" entry is always first; an empty language code maps to
                 // it.
@@ -617,7 +617,7 @@ namespace MelroLor.WPFControls.ViewModel
         /// Initialize Conference Recording.
         /// </summary>
         private void LoadConferenceRecordingSettings(
-            ServerInfo serverInfo)
+            ServerInfo serverInfo, Settings settings)
         {
             // A server-side forbid or enforce overrides both the default set by LoadDefaultValues
             // and the admin lock, and disables the checkbox.
@@ -637,9 +637,10 @@ namespace MelroLor.WPFControls.ViewModel
             }
             else
             {
-                IsConferenceRecordingAvailable = true;
-                // When the server leaves the choice open, the flag stays as LoadDefaultValues set it
-                // for a new conference, or as the conference has it on an update.
+                IsConferenceRecordingAvailable = !settings.locked.conference.recording;
+                // When the server leaves the choice open, the admin lock stays, and the flag stays
+                // as LoadDefaultValues set it for a new conference, or as the conference has it on
+                // an update.
                 ConferenceRecordingText = Resources.confSettingsRecordConferenceCheckBox;
             }
         }
@@ -839,6 +840,7 @@ namespace MelroLor.WPFControls.ViewModel
 
             if (!config.ui.transcription_allowed)
             {
+                IsConferenceTranscriptEnabled = false;
                 ConferenceTranscriptDisabledHintText = Resources.confSettingsTranscriptionNotAvailableText;
                 return;
             }

@@ -232,10 +232,10 @@ namespace MelroLor.WPFControls.ViewModel
         {
             IsMuteParticipantsOnEntryAvailable = !settings.locked.conference.on_join_mute_mic;
             IsStopParticipantsVideoOnEntryAvailable = !settings.locked.conference.on_join_mute_camera;
-            // Only the field is stored. IsDisableAudioRemarksAvailable is not recomputed here, so
-            // the lock affects it only on later sets. A lock still hides the hint right away, but
-            // no change notification is raised for the hint.
+            // The lock is stored first, so the setter makes the option available unless locked and
+            // refreshes the hint.
             _audioRemarksLockedFromServer = settings.locked.conference.disable_audio_remarks;
+            IsDisableAudioRemarksAvailable = true;
         }
     }
 }

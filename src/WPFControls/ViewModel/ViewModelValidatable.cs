@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 
 namespace MelroLor.WPFControls.ViewModel
 {
@@ -19,9 +20,9 @@ namespace MelroLor.WPFControls.ViewModel
         {
             if (string.IsNullOrEmpty(propertyName))
             {
-                // An empty or null name returns every property's list, which WPF reads as errors
-                // for the whole object.
-                return _errors.Values;
+                // An empty or null name returns every property's messages, which WPF reads as
+                // errors for the whole object.
+                return _errors.Values.SelectMany(messages => messages);
             }
  
             if (!_errors.TryGetValue(propertyName, out var result))

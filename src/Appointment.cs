@@ -211,16 +211,16 @@ namespace MelroLor
                 // The item is displayed before the message box, so the user can see which meeting
                 // the warning is about.
                 item.Get().Display();
-                if (ret.error.ContainsErrorReason(Erep.Reasons.accessTokenInvalid))
+                if (ret.error.ContainsErrorReason(ServerErrors.Reasons.accessTokenInvalid))
                 {
                     System.Windows.MessageBox.Show("Access token is invalid",
                         Properties.Resources.messageBoxTitleWarning);
                 }
-                else if (ret.error.ContainsErrorReason(Erep.Reasons.conferenceFieldUnavailableForChange))
+                else if (ret.error.ContainsErrorReason(ServerErrors.Reasons.conferenceFieldUnavailableForChange))
                 {
                     System.Windows.MessageBox.Show(Properties.Errors.ConferenceUnavailableForChange, Properties.Resources.messageBoxTitleWarning);
                 }
-                else if (ret.error.ContainsErrorReason(Erep.Reasons.fieldHasInvalidValue, "schedule.start_time"))
+                else if (ret.error.ContainsErrorReason(ServerErrors.Reasons.fieldHasInvalidValue, "schedule.start_time"))
                 {
                     System.Windows.MessageBox.Show(Properties.Errors.ConferenceStartTimeError, Properties.Resources.messageBoxTitleWarning);
                 }
@@ -312,7 +312,7 @@ namespace MelroLor
                     }
                     else
                     {
-                        if (conferenceResult.error.ContainsErrorReason(Erep.Reasons.accessTokenInvalid))
+                        if (conferenceResult.error.ContainsErrorReason(ServerErrors.Reasons.accessTokenInvalid))
                         {
                             onLoginRequired?.Invoke();
                         }

@@ -94,11 +94,11 @@ namespace MelroLor.Tests
 
             await SignIn();
             var pastStart = await client.CreateConference(NewConference(DateTime.Now.AddHours(-1)));
-            Assert.True(pastStart.error.ContainsErrorReason(Erep.Reasons.fieldHasInvalidValue, "schedule.start_time"));
+            Assert.True(pastStart.error.ContainsErrorReason(ServerErrors.Reasons.fieldHasInvalidValue, "schedule.start_time"));
 
             client.SetAccessToken("not-a-token");
             var badToken = await client.GetConferenceList();
-            Assert.True(badToken.error.ContainsErrorReason(Erep.Reasons.accessTokenInvalid));
+            Assert.True(badToken.error.ContainsErrorReason(ServerErrors.Reasons.accessTokenInvalid));
         }
     }
 }

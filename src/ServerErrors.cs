@@ -3,7 +3,7 @@ namespace MelroLor
     /// <summary>
     /// Error reasons the server sends in errors[].reason.
     /// </summary>
-    public static class Erep
+    public static class ServerErrors
     {
         public static class Reasons
         {

@@ -13,7 +13,7 @@ using Xunit;
 namespace MelroLor.Tests
 {
     /// <summary>
-    /// The rules of the data the jobs pass around: errors, licence, conference, session.
+    /// The rules of the data the commands and meetings pass around: errors, licence, conference, session.
     /// </summary>
     public class ModelTests
     {

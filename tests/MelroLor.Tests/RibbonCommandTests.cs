@@ -12,10 +12,10 @@ using Xunit;
 namespace MelroLor.Tests
 {
     /// <summary>
-    /// The ribbon's jobs, through the add-in's own code up to its dialogs and from their result on.
+    /// The ribbon's commands, through the add-in's own code up to its dialogs and from their result on.
     /// </summary>
     [Collection("server")]
-    public class JobTests
+    public class RibbonCommandTests
     {
         private readonly DalnoTixWebClient client = new DalnoTixWebClient();
         private Host host;
@@ -29,7 +29,7 @@ namespace MelroLor.Tests
         }
 
         /// <summary>
-        /// The create job from the settings form on: the form's model into a conference, created on
+        /// The create command from the settings form on: the form's model into a conference, created on
         /// the server and tied to a new meeting as SetUpAppointmentItem does.
         /// </summary>
         private async Task<Conference> CreateForNewMeeting(string body = "")

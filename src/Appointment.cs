@@ -626,8 +626,7 @@ namespace MelroLor
             {
                 // Find returns null when the tag is absent. The wrapper is then IsNull, and that
                 // is what callers test for.
-                Outlook.UserProperty foundProp = appProps.Get().Find(tag);
-                return ComCleanser.AutoCleanup(foundProp);
+                return ComCleanser.AutoCleanup(appProps.Get().Find(tag));
             }
         }
 
@@ -640,8 +639,7 @@ namespace MelroLor
         {
             using (var appProps = ComCleanser.AutoCleanup<Outlook.UserProperties>(item.Get().UserProperties))
             {
-                var property = appProps.Get().Add(name, type);
-                return ComCleanser.AutoCleanup(property);
+                return ComCleanser.AutoCleanup(appProps.Get().Add(name, type));
             }
         }
 

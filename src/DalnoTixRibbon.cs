@@ -40,7 +40,7 @@ namespace MelroLor
         private DalnoTixWebClient client = null;
         private SynchronizationContext syncContext = null;
 
-        // Fetchance server config on login callback registration
+        // Callback run on sign-in to fetch the server's configuration
         private delegate void OnSignedIn();
 
         private OnSignedIn onSignedIn;
@@ -93,13 +93,12 @@ namespace MelroLor
             Result<List<Conference>> conferences = await client.GetConferenceList();
             if (conferences.obj != null)
             {
-                List<Conference> cfList = conferences.obj;
                 var cfDict = Globals.ThisAddIn.GetConferencesDictionary();
                 if (cfDict != null)
                 {
                     // Existing entries are kept as they are. A conference id already in the
                     // dictionary is not replaced by the server copy.
-                    foreach (Conference conference in cfList)
+                    foreach (Conference conference in conferences.obj)
                     {
                         if (!cfDict.ContainsKey(conference.id))
                             cfDict.Add(conference.id, conference);
@@ -181,7 +180,6 @@ namespace MelroLor
             {
                 progressForm.ShowDialog();
             }
-            return;
         }
 
         /// <summary>
@@ -200,8 +198,7 @@ namespace MelroLor
             Result<ServerInfo> serverInfoResult = await serverInfoTask;
             if (serverInfoResult.obj != null)
             {
-                var serverInfo = serverInfoResult.obj;
-                Globals.ThisAddIn.SetServerInfo(serverInfo);
+                Globals.ThisAddIn.SetServerInfo(serverInfoResult.obj);
             } else
             {
                 return false;
@@ -250,8 +247,7 @@ namespace MelroLor
                 settings = publicSettingsResult.obj;
             } else
             {
-                var ownerSettingsTask = client.GetServerSettings(token);
-                Result<Settings> ownerSettingsResult = await ownerSettingsTask;
+                Result<Settings> ownerSettingsResult = await client.GetServerSettings(token);
                 if (ownerSettingsResult.obj != null)
                 {
                     settings = ownerSettingsResult.obj;
@@ -515,7 +511,7 @@ namespace MelroLor
                         {
                             // The current "type" field takes precedence: "public" allows guests,
                             // and any other non-empty value disallows them.
-                            conf.allow_guests = settings.defaults.conference.type == "public" ? true : false;
+                            conf.allow_guests = settings.defaults.conference.type == "public";
                         }
                         //if "type" not present in config
                         //legacy support
@@ -794,8 +790,7 @@ namespace MelroLor
             {
                 var confirmation = new WPFControls.MessageBox(Resources.confSettingsTitle, questionMesage, Resources.conferenceNotOwnerCreateButton);
                 host.HostControl(confirmation);
-                DialogResult res = host.ShowDialog();
-                if (res == DialogResult.OK)
+                if (host.ShowDialog() == DialogResult.OK)
                 {
                     ThisAddIn.logger?.Trace("Attempt to untie associated conference due insufficient rights and create button pressed.");
                     appointmentWrapper.TryDeleteAssociatedConference(true);
@@ -819,8 +814,7 @@ namespace MelroLor
             {
                 var confirmation = new WPFControls.MessageBox(Resources.deleteConferenceNotFoundTitle, questionMesage, Resources.deleteConferenceNotFoundConfirmButton);
                 host.HostControl(confirmation);
-                DialogResult res = host.ShowDialog();
-                if (res == DialogResult.OK)
+                if (host.ShowDialog() == DialogResult.OK)
                 {
                     ThisAddIn.logger?.Trace("Attempt to untie associated conference due conference not found and untie button pressed.");
                     appointmentWrapper.TryDeleteAssociatedConference(true);
@@ -952,8 +946,7 @@ namespace MelroLor
                 case "AppointmentGroup":
                     // The group label becomes "DalnoTix @name" when signed in with a stored user
                     // name, and "DalnoTix" otherwise.
-                    string title = "DalnoTix" + GetLoggedUserName();
-                    return title;
+                    return "DalnoTix" + GetLoggedUserName();
                 case "CreateConfFromHome":
                 case "CreateConfFromCalendar":
                     return Resources.ribbonCreateConfLabel;
@@ -1209,7 +1202,7 @@ namespace MelroLor
 
             Result<Auth> res = await client.RefreshToken();
 
-            bool success = res.obj != null ? true : false;
+            bool success = res.obj != null;
             if (success)
             {
                 Auth auth = res.obj;

@@ -640,8 +640,7 @@ namespace MelroLor
             {
                 string licenseUrl = $"https://{server}/api/v{apiVersion}/server/license?access_token={accessToken}";
                 var serverLicenseResponse = await SendRequest(HttpMethod.Get, licenseUrl, cancelToken, accessToken: accessToken);    //by api v3
-                var createdLicense = await ParseResponse<License>(serverLicenseResponse, "license", "error", null);
-                return createdLicense;
+                return await ParseResponse<License>(serverLicenseResponse, "license", "error", null);
             }
             else
             {

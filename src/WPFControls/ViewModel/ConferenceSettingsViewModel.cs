@@ -177,7 +177,7 @@ namespace MelroLor.WPFControls.ViewModel
 	        var v550 = new Version(5, 5, 0);
 	        ScheduleViewModel = v550.CompareTo(serverVersion) > 0 ? 
 		        new ConferenceSettingsScheduleSelectorViewModel(_conference) : 
-		        (ConferenceSettingsScheduleSelectorViewModel) new ConferenceSettingsScheduleSelectorViewModel_V550(_conference);
+		        new ConferenceSettingsScheduleSelectorViewModel_V550(_conference);
 	        
 	        AdvancedViewModel = new ConferenceSettingsAdvancedViewModel(_conference);
 	        AdvancedViewModel.OnIsGuestsAllowedChanged += () =>

@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using MelroLor.Utils;
 using MelroLor.Models;
 using MelroLor.WPFControls.Model;
+using MelroLor.WPFControls.Model.ConferenceSettings;
 using System.Text.RegularExpressions;
 using Microsoft.Web.WebView2.Core;
 
@@ -477,7 +478,7 @@ namespace MelroLor
                 IsAllDayEvent = appointment.Get().AllDayEvent,
                 Schedule = new Schedule
                 {
-                    type = -1
+                    type = (int)ConferenceModel.ConferenceScheduleType.Virtual
                 }
             };
 
@@ -491,7 +492,7 @@ namespace MelroLor
             // A meeting on the other side of a daylight-saving change gets today's offset.
             int offset = (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMinutes;
 
-            result.Schedule.type = 1;
+            result.Schedule.type = (int)ConferenceModel.ConferenceScheduleType.Scheduled;
             result.Schedule.start_time = new DateTimeOffset(appointment.Get().Start).ToUnixTimeSeconds();
             result.Schedule.special_time_offset = offset;
             // Duration is in seconds, and the server's extra time is added on top. Example: a
@@ -509,7 +510,7 @@ namespace MelroLor
                     if (recurrenceType == Outlook.OlRecurrenceType.olRecursWeekly && recurrencePatern.Get().NoEndDate && recurrencePatern.Get().Interval <= 1
                         || recurrenceType == Outlook.OlRecurrenceType.olRecursDaily && recurrencePatern.Get().NoEndDate && recurrencePatern.Get().Interval == 1)
                     {
-                        result.Schedule.type = 0;
+                        result.Schedule.type = (int)ConferenceModel.ConferenceScheduleType.Recurring;
                         result.Schedule.start_time = new DateTimeOffset(appointment.Get().Start).ToUnixTimeSeconds();
                         result.Schedule.duration = (int)(appointment.Get().End - appointment.Get().Start).TotalSeconds + additionalConferenceTime;
                         result.Schedule.time = appointment.Get().Start.ToString("HH:mm");
@@ -528,7 +529,7 @@ namespace MelroLor
                     }
                     else
                     {
-                        result.Schedule.type = -1;
+                        result.Schedule.type = (int)ConferenceModel.ConferenceScheduleType.Virtual;
                     }
                 }
             }

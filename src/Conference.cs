@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
+using MelroLor.WPFControls.Model.ConferenceSettings;
 
 namespace MelroLor.Models
 {
@@ -82,7 +83,7 @@ namespace MelroLor.Models
             {
                 return true;
             }
-            return schedule.type == -1;
+            return schedule.type == (int)ConferenceModel.ConferenceScheduleType.Virtual;
         }
 
         /// <summary>

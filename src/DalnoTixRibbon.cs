@@ -15,6 +15,7 @@ using MelroLor.Properties;
 using MelroLor.Utils;
 using MelroLor.WPFControls;
 using MelroLor.WPFControls.Model;
+using MelroLor.WPFControls.Model.ConferenceSettings;
 using Office = Microsoft.Office.Core;
 
 namespace MelroLor
@@ -391,7 +392,7 @@ namespace MelroLor
                     Schedule vrSchedule = new Schedule();
                     // A virtual room is given a schedule of type -1 in place of the appointment
                     // schedule.
-                    vrSchedule.type = -1;
+                    vrSchedule.type = (int)ConferenceModel.ConferenceScheduleType.Virtual;
                     conf.schedule = vrSchedule;
                 }
 

@@ -475,27 +475,27 @@ namespace MelroLor.WPFControls.ViewModel
                 switch (settings.defaults.conference.waiting_room)
                 {
                     case "all":
-                        WaitingRoomComboboxSelectedIndex = 0;
+                        WaitingRoomComboboxSelectedIndex = (int)ConferenceModel.WaitingRoomMode.All;
                         IsPutParticipantsInWaitRoomEnabled = true;
                         break;
                     case "unplanned":
-                        WaitingRoomComboboxSelectedIndex = 1;
+                        WaitingRoomComboboxSelectedIndex = (int)ConferenceModel.WaitingRoomMode.Unplanned;
                         IsPutParticipantsInWaitRoomEnabled = true;
                         break;
                     case "strangers":
-                        WaitingRoomComboboxSelectedIndex = 2;
+                        WaitingRoomComboboxSelectedIndex = (int)ConferenceModel.WaitingRoomMode.Strangers;
                         IsPutParticipantsInWaitRoomEnabled = true;
                         break;
                     case "guests":
                         // The "guests" default only applies when guests are allowed. Otherwise the
                         // first mode is selected and the waiting room stays off.
-                        WaitingRoomComboboxSelectedIndex = _conference.IsGuestsAllowed ? 3 : 0;
+                        WaitingRoomComboboxSelectedIndex = _conference.IsGuestsAllowed ? (int)ConferenceModel.WaitingRoomMode.Guests : (int)ConferenceModel.WaitingRoomMode.All;
                         IsPutParticipantsInWaitRoomEnabled = _conference.IsGuestsAllowed;
                         break;
                     // An unrecognised value selects the first mode but leaves the waiting room
                     // checkbox as it was.
                     default:
-                        WaitingRoomComboboxSelectedIndex = 0;
+                        WaitingRoomComboboxSelectedIndex = (int)ConferenceModel.WaitingRoomMode.All;
                         break;
                 }
             }

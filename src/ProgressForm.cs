@@ -39,10 +39,10 @@ namespace MelroLor
             // means counts as cancel.
             this.result = DialogResult.Cancel;
 
-            this.Shown += new EventHandler(Form1_Shown);
+            this.Shown += new EventHandler(ProgressForm_Shown);
         }
 
-        private async void Form1_Shown(Object sender, EventArgs e)
+        private async void ProgressForm_Shown(Object sender, EventArgs e)
         {
             try
             {

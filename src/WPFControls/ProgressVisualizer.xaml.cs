@@ -29,8 +29,8 @@ namespace MelroLor.WPFControls
         {
             dispatcherTimer.Stop();
             // Animates from the current value to 100 over half a second, e.g. 40 to 100 in 500 ms.
-            var s = new DoubleAnimation(pBar.Value, 100, TimeSpan.FromMilliseconds(500));
-            s.Completed += (object sender, EventArgs e) =>
+            var animation = new DoubleAnimation(pBar.Value, 100, TimeSpan.FromMilliseconds(500));
+            animation.Completed += (object sender, EventArgs e) =>
             {
                 // The animation keeps holding the value after it ends; this assignment does not
                 // release that hold.
@@ -39,7 +39,7 @@ namespace MelroLor.WPFControls
                 onSuccess?.Invoke();
             };
 
-            pBar.BeginAnimation(ProgressBar.ValueProperty, s);
+            pBar.BeginAnimation(ProgressBar.ValueProperty, animation);
         }
         public void Start() => dispatcherTimer.Start();
     }

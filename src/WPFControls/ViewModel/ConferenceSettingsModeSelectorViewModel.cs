@@ -322,7 +322,7 @@ namespace MelroLor.WPFControls.ViewModel
 			{
 				// Returns the index of the option whose speakers and participants both equal the
 				// saved ones; with no match, or an empty list, it falls back to 0.
-				Func<ObservableCollection<string>, int, int, int> getSmartMeetingOptionIndex = (options, speakers, participants) =>
+				Func<ObservableCollection<string>, int, int, int> getOptionIndex = (options, speakers, participants) =>
 				{
 					for (int i = 0; i < options.Count; i++)
 					{
@@ -346,14 +346,14 @@ namespace MelroLor.WPFControls.ViewModel
 					case ConferenceModel.ConferenceMode.SmartMeeting:
 					{
 						IsSmartMeetingSelected = true;
-						SmartMeetingSelectedIndex = getSmartMeetingOptionIndex(SmartMeetingOptions, maxSpeakers, maxParticipants);
+						SmartMeetingSelectedIndex = getOptionIndex(SmartMeetingOptions, maxSpeakers, maxParticipants);
 						SmartMeetingVisibility = Visibility.Visible;
 						break;
 					}
 					case ConferenceModel.ConferenceMode.ModeratedRoleBased:
 					{
 						IsRoleBasedSelected = true;
-						RoleBasedSelectedIndex = getSmartMeetingOptionIndex(RoleBasedOptions, maxSpeakers, maxParticipants);
+						RoleBasedSelectedIndex = getOptionIndex(RoleBasedOptions, maxSpeakers, maxParticipants);
 						RoleBasedVisibility = Visibility.Visible;
 						break;
 					}
